@@ -1,0 +1,197 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace MapSuiteECWX86
+{
+    public partial class ERDASImage:IDisposable
+    {
+        private unsafe NCS.CRenderer* m_pECWFile;
+        private String m_filename;
+
+        public unsafe ERDASImage ()
+        {
+            // A null pointer means no file is loaded. The getters test it before reading.
+            m_pECWFile = null;
+        }
+
+        public System.Drawing.Bitmap GetBitmap(int cx, int cy, int width, int height)
+        {
+            // Source and destination sizes are equal, so the region comes back at its native size,
+            // not rescaled.
+            System.Drawing.Bitmap retBitmap = GetScaledBitmap(cx, cy, width, height, width, height);
+            return retBitmap;
+        }
+
+        public System.Drawing.Bitmap SaveBitmap(String filename, int cx, int cy, int width, int height)
+        {
+            System.Drawing.Bitmap retBitmap = null;
+            retBitmap = GetBitmap(cx, cy, width, height);
+            if(retBitmap != null)
+            {
+                // The file is always written as BMP, whatever its extension. The bitmap is still
+                // returned, so the caller owns it and must dispose it.
+                retBitmap.Save(filename, System.Drawing.Imaging.ImageFormat.Bmp);
+            }
+
+            return retBitmap;
+        }
+
+        public System.Drawing.Bitmap SaveScaledBitmap(String filename, int cx, int cy, int width, int height, int destWidth, int destHeight)
+        {
+            System.Drawing.Bitmap retBitmap = null;
+            retBitmap = GetScaledBitmap(cx, cy, width, height, destWidth, destHeight);
+            if(retBitmap != null)
+            {
+                retBitmap.Save(filename, System.Drawing.Imaging.ImageFormat.Bmp);
+            }
+
+            return retBitmap;
+        }
+
+        /// <summary>
+        /// U1 marshals the bool as a single byte for native callers.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public unsafe bool HasWorldInfo()
+        {
+            bool ret = false;
+            if (m_pECWFile != null)
+                ret = true;
+
+            return ret;
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public unsafe bool GetXResolution(double* XResolution)
+        {
+            bool ret = false;
+            // Copies the double at byte offset 48 of the native renderer, so it depends on that
+            // object's layout. When no file is loaded, the output stays untouched and false is
+            // returned.
+            if (m_pECWFile != null)
+            {
+                *XResolution = *(double*)((byte*)m_pECWFile + 48);
+                ret = true;
+            }
+
+            return ret;
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public unsafe bool GetYResolution(double* YResolution)
+        {
+            bool ret = false;
+            // Same pattern, reading byte offset 56.
+            if (m_pECWFile != null)
+            {
+                *YResolution = *(double*)((byte*)m_pECWFile + 56);
+                ret = true;
+            }
+
+            return ret;
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public unsafe bool GetXU(double* XU)
+        {
+            bool ret = false;
+            if (m_pECWFile != null)
+            {
+                *XU = *(double*)((byte*)m_pECWFile + 64);
+                ret = true;
+            }
+
+            return ret;
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public unsafe bool GetYU(double* YU)
+        {
+            bool ret = false;
+            if (m_pECWFile != null)
+            {
+                *YU = *(double*)((byte*)m_pECWFile + 72);
+                ret = true;
+            }
+
+            return ret;
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public unsafe bool GetXRotate(double* xRotation)
+        {
+            bool ret = false;
+
+            return ret;
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public unsafe bool GetYRotate(double* yRotation)
+        {
+            bool ret = false;
+
+            return ret;
+        }
+
+        public unsafe int GetWidth()
+        {
+            int retVal = 0;
+
+            if(m_pECWFile != null)
+            {
+                // Reads the int at byte offset 16 of the native renderer, and returns 0 when no
+                // file is loaded.
+                retVal = *(int*)((byte*)m_pECWFile + 16);
+            }
+
+            return retVal;
+        }
+
+        public unsafe int GetHeight()
+        {
+            int retVal = 0;
+            if(m_pECWFile != null)
+            {
+                // Reads the int at byte offset 20, next to the width.
+                retVal = *(int*)((byte*)m_pECWFile + 20);
+            }
+
+            return retVal;
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public unsafe bool IsFileLoaded()
+        {
+            bool retVal = false;
+            if(m_pECWFile != null)
+            {
+                retVal = true;
+            }
+
+            return retVal;
+        }
+
+        public unsafe int GetEPSGCode()
+        {
+            int retVal = Module1.GetEPSGCode((NCS.CView*)m_pECWFile);
+            return retVal;
+        }
+
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        {
+            // Cleanup runs only when disposing is true.
+            if(disposing)
+            {
+                DisposeAdditional();
+            }
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+
+    }
+}
