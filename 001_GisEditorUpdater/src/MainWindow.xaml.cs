@@ -262,6 +262,7 @@ namespace GisEditorUpdater
                 if (Directory.Exists(tempUnManagedFolder))
                 {
                     var unManageDlls = Directory.GetFiles(tempUnManagedFolder, "*.*", SearchOption.AllDirectories);
+                    totalCount += unManageDlls.Length;
                     if (unManageDlls.Length > 0)
                     {
                         var desDir = GetUnManagedCopyPath();
@@ -304,8 +305,7 @@ namespace GisEditorUpdater
             }
             finally
             { 
-                // The failed count takes only temp files as the total, so copied unmanaged files
-                // push it lower, even below zero.
+                // The total counts both the temp files and the unmanaged files.
                 File.AppendAllText(logFileName, string.Format("\r\n\r\nTotal: {0} files succeed, {1} files failed. \r\n", transferedCount, totalCount - filesInUse.Count() - transferedCount));
             }
         }

@@ -117,9 +117,8 @@ namespace GisEditorUpdater
 
         private string GetTempFolder()
         {
-            var myDocuments = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            var gisEditorFolder = Path.Combine(myDocuments, "MapSuiteGisEditor");
-            return Path.Combine(gisEditorFolder, "TempUpdates");
+            // The folder that Window_Loaded extracted the package from.
+            return Path.Combine(Environment.GetCommandLineArgs()[1], "TempUpdates");
         }
 
         /// <summary>
