@@ -1,0 +1,21 @@
+using System.Runtime.InteropServices;
+
+namespace MapSuiteECWX86
+{
+    internal static class Module1
+    {
+        /// <summary>
+        /// The EPSG code of the open file's projection and datum; 0 for a null view or unknown
+        /// names.
+        /// </summary>
+        public static unsafe int GetEPSGCode(NCS.CView* view)
+        {
+            if (view == null)
+            {
+                return 0;
+            }
+
+            return NCS.Epsg.GetEPSGCode(Marshal.PtrToStringAnsi(view->Projection), Marshal.PtrToStringAnsi(view->Datum));
+        }
+    }
+}
