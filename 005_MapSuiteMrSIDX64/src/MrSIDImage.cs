@@ -13,8 +13,10 @@ namespace MapSuiteMrSIDX64
         {
         }
 
-        private void DisposeUnManagedResources()
+        private unsafe void DisposeUnManagedResources()
         {
+            LTIImageStage.Release(m_SidFile);
+            m_SidFile = null;
         }
 
         /// <summary>
