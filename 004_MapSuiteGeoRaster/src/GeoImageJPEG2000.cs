@@ -1,6 +1,6 @@
 using System.Drawing;
 using System.Runtime.InteropServices;
-using MapSuiteMrSIDX86;
+using MapSuiteMrSIDX64;
 
 namespace MapSuiteGeoRaster
 {
