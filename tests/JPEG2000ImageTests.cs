@@ -40,7 +40,7 @@ namespace Tests
                 using (Bitmap bitmap = image.GetScaledBitmap(4, 4, 8, 8, 16, 16))
                 {
                     Assert.Equal(new Size(16, 16), bitmap.Size);
-                    Assert.Equal(new[] { Red, Green, Blue, White }, new[] { bitmap.GetPixel(3, 3), bitmap.GetPixel(12, 3), bitmap.GetPixel(3, 12), bitmap.GetPixel(12, 12) });
+                    Assert.Equal(new[] { Red, Green, Blue, White }, new[] { bitmap.GetPixel(6, 6), bitmap.GetPixel(9, 6), bitmap.GetPixel(6, 9), bitmap.GetPixel(9, 9) });
                 }
                 Assert.Null(image.GetScaledBitmap(4, 4, 0, 8, 16, 16));
             }
