@@ -26,7 +26,7 @@ namespace Proj4Extension
         private static extern IntPtr pj_init(int argc, string[] args);
 
         [DllImport("CalteToProjectionX86.dll", EntryPoint = "pj_free")]
-        private static extern string pj_free(IntPtr projPJ);
+        private static extern void pj_free(IntPtr projPJ);
 
         [DllImport("CalteToProjectionX86.dll", EntryPoint = "pj_transform")]
         private static extern int pj_transform(IntPtr srcCs, IntPtr destCs,long pointCount, double[] x, double[] y, double[] z);
@@ -38,7 +38,8 @@ namespace Proj4Extension
 
         public override string Free(IntPtr projPJ)
         {
-            return pj_free(projPJ);
+            pj_free(projPJ);
+            return null;
         }
 
         public override int Transform(IntPtr srcCs, IntPtr destCs, long pointCount, double[] x, double[] y, double[] z)

@@ -39,10 +39,9 @@ PJ *pj_init(int argc, char **args)
     return crs;
 }
 
-char *pj_free(PJ *crs)
+void pj_free(PJ *crs)
 {
     proj_destroy(crs);
-    return NULL;
 }
 
 static int is_geographic(PJ *crs)
