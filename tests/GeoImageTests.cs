@@ -22,6 +22,8 @@ namespace Tests
                 {
                     Assert.Equal(new Size(10, 6), bitmap.Size);
                 }
+                image.Dispose();
+                Assert.False(image.IsFileLoaded());
             }
         }
 

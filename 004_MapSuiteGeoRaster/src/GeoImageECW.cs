@@ -134,5 +134,10 @@ namespace MapSuiteGeoRaster
         {
             m_ECW.GetProjectionAndDatum(nSridCode, projectionName, datumName);
         }
+
+        public override void Dispose()
+        {
+            m_ECW.Dispose();
+        }
     }
 }

@@ -146,5 +146,10 @@ namespace MapSuiteGeoRaster
             return m_JPEG2000.GetYRotate(ref yRotation);
         }
 
+        public override void Dispose()
+        {
+            m_JPEG2000.Dispose();
+        }
+
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -6,9 +7,9 @@ namespace MapSuiteGeoRaster
 {
     /// <summary>
     /// The raster interface that the ECW and JPEG 2000 adapters serve. Members that only one
-    /// adapter serves answer "not available" here.
+    /// adapter serves answer "not available" here. Dispose releases the reader and its file.
     /// </summary>
-    public abstract class _GeoImage
+    public abstract class _GeoImage : IDisposable
     {
         /// <summary>
         /// Picks the adapter by the file's extension: .ecw, .jp2 or .j2k; null for any other. The
@@ -46,6 +47,7 @@ namespace MapSuiteGeoRaster
         public abstract bool IsFileLoaded();
         [return: MarshalAs(UnmanagedType.U1)]
         public abstract bool HasWorldInfo();
+        public abstract void Dispose();
 
         [return: MarshalAs(UnmanagedType.U1)]
         public virtual bool SupportsSrid()

@@ -37,6 +37,7 @@ namespace RasterInfo
             string output = args.Length > 1 ? args[1] : "scaled.bmp";
             image.SaveScaledBitmap(output, width / 2, height / 2, width, height, width * 2, height * 2).Dispose();
             Console.WriteLine("saved {0} ({1} x {2})", output, width * 2, height * 2);
+            image.Dispose();
 
             Proj4 proj = new Proj4Extensionx86();
             IntPtr wgs84 = proj.Init(2, new[] { "proj=longlat", "datum=WGS84" });
