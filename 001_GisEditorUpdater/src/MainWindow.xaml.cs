@@ -14,6 +14,7 @@ namespace GisEditorUpdater
         private string appFolder = string.Empty;
         private string tempFolder = string.Empty;
         private string tempUnManagedFolder = string.Empty;
+        private Task transferTask;
 
         // If some new files in use or some important files need to check, you can just add the file name in this array.
         string[] filesInUse = { };
@@ -42,13 +43,19 @@ namespace GisEditorUpdater
 
                 foreach (Process process in mainAppProcesses1.Concat(mainAppProcesses2))
                 {
-                    string processPath = Path.GetDirectoryName(process.MainModule.FileName);
-                    if (processPath.Equals(appFolder, StringComparison.OrdinalIgnoreCase))
+                    try
                     {
-                        if (!process.WaitForExit(500))
+                        string processPath = Path.GetDirectoryName(process.MainModule.FileName);
+                        if (processPath.Equals(appFolder, StringComparison.OrdinalIgnoreCase))
                         {
-                            process.Kill();
+                            if (!process.WaitForExit(500))
+                            {
+                                process.Kill();
+                            }
                         }
+                    }
+                    catch
+                    {
                     }
                 }
             }
@@ -83,7 +90,7 @@ namespace GisEditorUpdater
 
                 progressBar.Maximum = files.Count()+count;
                 var fileTransferTask = new Task(TransferFiles);
-                fileTransferTask.ContinueWith(finishedTask => this.Dispatcher.BeginInvoke(new Action(() =>
+                transferTask = fileTransferTask.ContinueWith(finishedTask => this.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     this.Close();
                 })));
@@ -315,7 +322,12 @@ namespace GisEditorUpdater
         {
             // Deletes the zips and subfolders first so a locked one does not stop the others, then
             // removes the whole folder; any failure is swallowed and the editor restarts anyway
-            // with the config folder as its argument.
+            // with the config folder as its argument. A close while files are copied first waits
+            // for the copy to end.
+            if (transferTask != null)
+            {
+                transferTask.Wait();
+            }
             var tempUpdateFolder = Path.Combine(GetConfigFolder(), @"TempUpdates");
             DirectoryInfo di = new DirectoryInfo(tempUpdateFolder);
             try

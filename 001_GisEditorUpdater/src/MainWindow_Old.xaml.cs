@@ -12,6 +12,7 @@ namespace GisEditorUpdater
     public partial class MainWindow_Old : Window
     {
         ZipFile zipFile;
+        Task transferTask;
         string appFolder = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory);
 
         /*If some new files in use or some important files need to check, you can just add the file name in this array.*/
@@ -28,9 +29,9 @@ namespace GisEditorUpdater
         }
 
         /// <summary>
-        /// Gives each editor process in this install folder 500 ms to exit, then kills it. Any
-        /// failure, such as reading MainModule of a process in another bitness or session, abandons
-        /// the rest of the loop silently.
+        /// Gives each editor process in this install folder 500 ms to exit, then kills it. A process
+        /// that fails, such as one whose MainModule cannot be read from another bitness or session,
+        /// is skipped silently and the loop goes on.
         /// </summary>
         void WaitForMainAppToExit()
         {
@@ -41,13 +42,19 @@ namespace GisEditorUpdater
 
                 foreach (Process process in mainAppProcesses1.Concat(mainAppProcesses2))
                 {
-                    string processPath = Path.GetDirectoryName(process.MainModule.FileName);
-                    if (processPath.Equals(appFolder, StringComparison.OrdinalIgnoreCase))
+                    try
                     {
-                        if (!process.WaitForExit(500))
+                        string processPath = Path.GetDirectoryName(process.MainModule.FileName);
+                        if (processPath.Equals(appFolder, StringComparison.OrdinalIgnoreCase))
                         {
-                            process.Kill();
+                            if (!process.WaitForExit(500))
+                            {
+                                process.Kill();
+                            }
                         }
+                    }
+                    catch
+                    {
                     }
                 }
             }
@@ -60,14 +67,17 @@ namespace GisEditorUpdater
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             string tempFolder = string.Empty;
-            // With no argument tempFolder stays empty, and CleanBackupFolder then fails on
-            // Directory.GetParent and on argument index 1 before the existence check is reached.
+            // With no argument tempFolder stays empty: there is no backup folder to clean, and the
+            // existence check reports no updates.
             if (Environment.GetCommandLineArgs().Length > 1)
             {
                  tempFolder = Path.Combine(Environment.GetCommandLineArgs()[1], @"TempUpdates");
             }
 
-            CleanBackupFolder(tempFolder);
+            if (tempFolder.Length > 0)
+            {
+                CleanBackupFolder(tempFolder);
+            }
 
             if (Directory.Exists(tempFolder))
             {
@@ -94,7 +104,7 @@ namespace GisEditorUpdater
                             // Extraction runs off the UI thread; the window closes only after it
                             // finishes, and closing is what restarts the editor or hands off to
                             // the transfer tool.
-                            Task.Factory.StartNew(TransferFiles).ContinueWith(finishedTask => this.Dispatcher.BeginInvoke(new Action(() =>
+                            transferTask = Task.Factory.StartNew(TransferFiles).ContinueWith(finishedTask => this.Dispatcher.BeginInvoke(new Action(() =>
                             {
                                 this.Close();
                             })));
@@ -190,7 +200,12 @@ namespace GisEditorUpdater
             {
                 // If the package held a locked file, the transfer tool finishes the job and gets
                 // the temp folder plus the workspace argument; otherwise the temp folder is
-                // deleted and the editor restarts directly.
+                // deleted and the editor restarts directly. A close while extraction runs first
+                // waits for it to end, so the archive is not read or disposed under it.
+                if (transferTask != null)
+                {
+                    transferTask.Wait();
+                }
                 bool isFilesInUseExtracted = zipFile.Any(file => filesInUse.Any(fileInUse => file.FileName.IndexOf(fileInUse, StringComparison.InvariantCultureIgnoreCase) != -1));
 
                 zipFile.Dispose();
