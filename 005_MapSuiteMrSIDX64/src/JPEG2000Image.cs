@@ -114,6 +114,7 @@ namespace MapSuiteMrSIDX64
 
             // Resizes to exactly destWidth by destHeight, whatever level was used to fetch.
             System.Drawing.Bitmap bmp = new System.Drawing.Bitmap((System.Drawing.Image)theOriginalBitmap, newSize);
+            theOriginalBitmap.Dispose();
 
             System.GC.Collect();
             return bmp;

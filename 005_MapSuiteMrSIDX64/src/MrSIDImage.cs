@@ -96,6 +96,7 @@ namespace MapSuiteMrSIDX64
             // Resizes to exactly destWidth by destHeight, so the output size does not depend on
             // the level chosen.
             System.Drawing.Bitmap bmp = new System.Drawing.Bitmap((System.Drawing.Image)theOriginalBitmap, newSize);
+            theOriginalBitmap.Dispose();
 
             System.GC.Collect();
             return bmp;
