@@ -173,8 +173,7 @@ namespace MapSuiteECWX86
 
         public unsafe int GetEPSGCode()
         {
-            int retVal = Module1.GetEPSGCode((NCS.CView*)m_pECWFile);
-            return retVal;
+            return EcwNative.GetEpsgCode((NCS.CView*)m_pECWFile);
         }
 
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)

@@ -2,13 +2,13 @@ using System.Runtime.InteropServices;
 
 namespace MapSuiteECWX86
 {
-    internal static class Module1
+    internal static class EcwNative
     {
         /// <summary>
         /// The EPSG code of the open file's projection and datum; 0 for a null view or unknown
         /// names.
         /// </summary>
-        public static unsafe int GetEPSGCode(NCS.CView* view)
+        public static unsafe int GetEpsgCode(NCS.CView* view)
         {
             if (view == null)
             {
