@@ -65,12 +65,10 @@ namespace MapSuiteECWX86
         public unsafe bool GetXResolution(double* XResolution)
         {
             bool ret = false;
-            // Copies the double at byte offset 48 of the native renderer, so it depends on that
-            // object's layout. When no file is loaded, the output stays untouched and false is
-            // returned.
+            // When no file is loaded, the output stays untouched and false is returned.
             if (m_pECWFile != null)
             {
-                *XResolution = *(double*)((byte*)m_pECWFile + 48);
+                *XResolution = m_pECWFile->View.CellSizeX;
                 ret = true;
             }
 
@@ -81,10 +79,9 @@ namespace MapSuiteECWX86
         public unsafe bool GetYResolution(double* YResolution)
         {
             bool ret = false;
-            // Same pattern, reading byte offset 56.
             if (m_pECWFile != null)
             {
-                *YResolution = *(double*)((byte*)m_pECWFile + 56);
+                *YResolution = m_pECWFile->View.CellSizeY;
                 ret = true;
             }
 
@@ -97,7 +94,7 @@ namespace MapSuiteECWX86
             bool ret = false;
             if (m_pECWFile != null)
             {
-                *XU = *(double*)((byte*)m_pECWFile + 64);
+                *XU = m_pECWFile->View.OriginX;
                 ret = true;
             }
 
@@ -110,7 +107,7 @@ namespace MapSuiteECWX86
             bool ret = false;
             if (m_pECWFile != null)
             {
-                *YU = *(double*)((byte*)m_pECWFile + 72);
+                *YU = m_pECWFile->View.OriginY;
                 ret = true;
             }
 
@@ -139,9 +136,7 @@ namespace MapSuiteECWX86
 
             if(m_pECWFile != null)
             {
-                // Reads the int at byte offset 16 of the native renderer, and returns 0 when no
-                // file is loaded.
-                retVal = *(int*)((byte*)m_pECWFile + 16);
+                retVal = m_pECWFile->View.Width;
             }
 
             return retVal;
@@ -152,8 +147,7 @@ namespace MapSuiteECWX86
             int retVal = 0;
             if(m_pECWFile != null)
             {
-                // Reads the int at byte offset 20, next to the width.
-                retVal = *(int*)((byte*)m_pECWFile + 20);
+                retVal = m_pECWFile->View.Height;
             }
 
             return retVal;

@@ -12,29 +12,28 @@ using System.Text;
 namespace NCS
 {
     /// <summary>
-    /// The open file and its view. The x86 reader reads width, height, cell sizes and origin
-    /// straight from memory, at the offsets given here.
+    /// The open file and its view.
     /// </summary>
-    [StructLayout(LayoutKind.Explicit, Size = 96)]
+    [StructLayout(LayoutKind.Sequential)]
     public unsafe struct CView
     {
-        [FieldOffset(0)] public byte* Pixels;
-        [FieldOffset(8)] public int NextLine;
-        [FieldOffset(16)] public int Width;
-        [FieldOffset(20)] public int Height;
-        [FieldOffset(24)] public int ViewLeft;
-        [FieldOffset(28)] public int ViewTop;
-        [FieldOffset(32)] public int ViewWidth;
-        [FieldOffset(36)] public int ViewHeight;
-        [FieldOffset(40)] public int OutputWidth;
-        [FieldOffset(44)] public int OutputHeight;
-        [FieldOffset(48)] public double CellSizeX;
-        [FieldOffset(56)] public double CellSizeY;
-        [FieldOffset(64)] public double OriginX;
-        [FieldOffset(72)] public double OriginY;
+        public byte* Pixels;
+        public int NextLine;
+        public int Width;
+        public int Height;
+        public int ViewLeft;
+        public int ViewTop;
+        public int ViewWidth;
+        public int ViewHeight;
+        public int OutputWidth;
+        public int OutputHeight;
+        public double CellSizeX;
+        public double CellSizeY;
+        public double OriginX;
+        public double OriginY;
         /// <summary>ANSI strings in unmanaged memory.</summary>
-        [FieldOffset(80)] public IntPtr Projection;
-        [FieldOffset(88)] public IntPtr Datum;
+        public IntPtr Projection;
+        public IntPtr Datum;
     }
 
     /// <summary>
