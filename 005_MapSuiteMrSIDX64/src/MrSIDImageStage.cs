@@ -17,7 +17,7 @@ namespace MapSuiteMrSIDX64
 
             double factor = level;
             NormalizeParameter(ref cx, ref cy, ref width, ref height, ref factor);
-            return Module1.GetSceneBitmap(m_SidFile, cx, cy, width, height, factor);
+            return MrSIDNative.GetSceneBitmap(m_SidFile, cx, cy, width, height, factor);
         }
 
         public unsafe int GetWidth()

@@ -14,13 +14,13 @@ namespace MapSuiteMrSIDX64
             {
                 IntPtr ptr = Marshal.StringToHGlobalAnsi(str);
                 sbyte* szTemp = (sbyte*)ptr.ToPointer();
-                int Length = (int)Module1.strlen(szTemp);
+                int Length = (int)MrSIDNative.strlen(szTemp);
 
                 // Length + 1 leaves room for the terminating null byte that strcpy_s copies.
-                sbyte* pAnsiStr = (sbyte*)Module1.ir((ulong)Length+1);
+                sbyte* pAnsiStr = (sbyte*)MrSIDNative.malloc((ulong)Length+1);
                 pAStr = pAnsiStr;
 
-                Module1.strcpy_s(pAStr, (ulong)(Length + 1), szTemp);
+                MrSIDNative.strcpy_s(pAStr, (ulong)(Length + 1), szTemp);
                 Marshal.FreeHGlobal(ptr);
             }
             catch (Exception)
@@ -38,7 +38,7 @@ namespace MapSuiteMrSIDX64
 
         unsafe private void DisposeUnManagedResources()
         {
-            Module1.hm(pAStr);
+            MrSIDNative.free(pAStr);
         }
 
         protected virtual void Dispose(bool disposing)

@@ -6,7 +6,7 @@ using LizardTech;
 
 namespace MapSuiteMrSIDX64
 {
-    internal static class Module1
+    internal static class MrSIDNative
     {
         public static unsafe ulong strlen(sbyte* str)
         {
@@ -20,14 +20,14 @@ namespace MapSuiteMrSIDX64
         }
 
         /// <summary>
-        /// Allocates size bytes of unmanaged memory; hm frees them.
+        /// Allocates size bytes of unmanaged memory; free frees them.
         /// </summary>
-        public static unsafe void* ir(ulong size)
+        public static unsafe void* malloc(ulong size)
         {
             return Marshal.AllocHGlobal((IntPtr)(long)size).ToPointer();
         }
 
-        public static unsafe void hm(void* memory)
+        public static unsafe void free(void* memory)
         {
             Marshal.FreeHGlobal((IntPtr)memory);
         }
