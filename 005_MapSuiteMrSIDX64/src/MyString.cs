@@ -14,13 +14,12 @@ namespace MapSuiteMrSIDX64
             {
                 IntPtr ptr = Marshal.StringToHGlobalAnsi(str);
                 sbyte* szTemp = (sbyte*)ptr.ToPointer();
-                int Length = (int)MrSIDNative.strlen(szTemp);
+                ulong length = MrSIDNative.strlen(szTemp);
 
-                // Length + 1 leaves room for the terminating null byte that strcpy_s copies.
-                sbyte* pAnsiStr = (sbyte*)MrSIDNative.malloc((ulong)Length+1);
-                pAStr = pAnsiStr;
+                // length + 1 leaves room for the terminating null byte that strcpy_s copies.
+                pAStr = (sbyte*)MrSIDNative.malloc(length + 1);
 
-                MrSIDNative.strcpy_s(pAStr, (ulong)(Length + 1), szTemp);
+                MrSIDNative.strcpy_s(pAStr, length + 1, szTemp);
                 Marshal.FreeHGlobal(ptr);
             }
             catch (Exception)
