@@ -23,8 +23,7 @@ namespace MapSuiteECWX64
         public System.Drawing.Bitmap GetBitmap(int cx, int cy, int width, int height)
         {
             // Passing width and height as the destination size gives a 1:1 crop with no scaling.
-            System.Drawing.Bitmap bm = GetScaledBitmap(cx, cy, width, height, width, height);
-            return bm;
+            return GetScaledBitmap(cx, cy, width, height, width, height);
         }
 
         /// <summary>
@@ -32,9 +31,7 @@ namespace MapSuiteECWX64
         /// </summary>
         public Bitmap SaveBitmap(string filename, int cx, int cy, int width, int height)
         {
-            System.Drawing.Bitmap bm = null;
-
-            bm = GetBitmap(cx, cy, width, height);
+            System.Drawing.Bitmap bm = GetBitmap(cx, cy, width, height);
             // A null result writes no file and is passed back as null.
             if (bm != null)
             {
@@ -50,9 +47,7 @@ namespace MapSuiteECWX64
         /// </summary>
         public Bitmap SaveScaledBitmap(string filename, int cx, int cy, int width, int height, int destWidth, int destHeight)
         {
-            System.Drawing.Bitmap bm = null;
-
-            bm = GetScaledBitmap(cx, cy, width, height, destWidth, destHeight);
+            System.Drawing.Bitmap bm = GetScaledBitmap(cx, cy, width, height, destWidth, destHeight);
             if (bm != null)
             {
                 bm.Save(filename, ImageFormat.Bmp);
@@ -91,14 +86,12 @@ namespace MapSuiteECWX64
 
         unsafe public bool IsFileLoaded()
         {
-            bool ret = m_pECWFile != null;
-            return ret;
+            return m_pECWFile != null;
         }
 
         unsafe public int GetEPSGCode()
         {
-            int ret = EcwNative.GetEpsgCode((NCS.CView*)m_pECWFile);
-            return ret;
+            return EcwNative.GetEpsgCode((NCS.CView*)m_pECWFile);
         }
 
         protected virtual void Dispose(bool disposing)

@@ -18,14 +18,12 @@ namespace MapSuiteECWX86
         {
             // Source and destination sizes are equal, so the region comes back at its native size,
             // not rescaled.
-            System.Drawing.Bitmap retBitmap = GetScaledBitmap(cx, cy, width, height, width, height);
-            return retBitmap;
+            return GetScaledBitmap(cx, cy, width, height, width, height);
         }
 
         public System.Drawing.Bitmap SaveBitmap(String filename, int cx, int cy, int width, int height)
         {
-            System.Drawing.Bitmap retBitmap = null;
-            retBitmap = GetBitmap(cx, cy, width, height);
+            System.Drawing.Bitmap retBitmap = GetBitmap(cx, cy, width, height);
             if(retBitmap != null)
             {
                 // The file is always written as BMP, whatever its extension. The bitmap is still
@@ -38,8 +36,7 @@ namespace MapSuiteECWX86
 
         public System.Drawing.Bitmap SaveScaledBitmap(String filename, int cx, int cy, int width, int height, int destWidth, int destHeight)
         {
-            System.Drawing.Bitmap retBitmap = null;
-            retBitmap = GetScaledBitmap(cx, cy, width, height, destWidth, destHeight);
+            System.Drawing.Bitmap retBitmap = GetScaledBitmap(cx, cy, width, height, destWidth, destHeight);
             if(retBitmap != null)
             {
                 retBitmap.Save(filename, System.Drawing.Imaging.ImageFormat.Bmp);

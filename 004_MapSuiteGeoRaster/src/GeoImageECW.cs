@@ -85,8 +85,7 @@ namespace MapSuiteGeoRaster
         {
             if (m_ECW != null)
             {
-                float[] width = m_ECW.GetWorldFile();
-                return width;
+                return m_ECW.GetWorldFile();
             }
             return null;
         }

@@ -19,9 +19,7 @@ namespace MapSuiteMrSIDX64
         /// </summary>
         public System.Drawing.Bitmap GetBitmap(int cx, int cy, int width, int height)
         {
-            System.Drawing.Bitmap bmp = GetBitmap(cx, cy, width, height, 1);
-
-            return bmp;
+            return GetBitmap(cx, cy, width, height, 1);
         }
 
         /// <summary>
@@ -30,9 +28,7 @@ namespace MapSuiteMrSIDX64
         /// </summary>
         public System.Drawing.Bitmap SaveBitmap(string filename, int cx, int cy, int width, int height)
         {
-            System.Drawing.Bitmap bmp = null;
-
-            bmp = this.GetBitmap(cx, cy, width, height);
+            System.Drawing.Bitmap bmp = this.GetBitmap(cx, cy, width, height);
 
             if (bmp != null)
             {
@@ -82,8 +78,8 @@ namespace MapSuiteMrSIDX64
 
             // Example: a 100x100 region to 400x400 gives maxima of 400, so scale is 4 and GetLevel
             // returns 3.
-            double scaleW = (double)maxWidth / (double)width;
-            double scaleH = (double)maxHeight / (double)height;
+            double scaleW = (double)maxWidth / width;
+            double scaleH = (double)maxHeight / height;
 
             double scale;
 
@@ -113,7 +109,7 @@ namespace MapSuiteMrSIDX64
             Size newSize = new Size(destWidth, destHeight);
 
             // Resizes to exactly destWidth by destHeight, whatever level was used to fetch.
-            System.Drawing.Bitmap bmp = new System.Drawing.Bitmap((System.Drawing.Image)theOriginalBitmap, newSize);
+            System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(theOriginalBitmap, newSize);
             theOriginalBitmap.Dispose();
 
             System.GC.Collect();
@@ -126,8 +122,7 @@ namespace MapSuiteMrSIDX64
         /// </summary>
         public System.Drawing.Bitmap SaveScaledBitmap(string filename, int cx, int cy, int width, int height, int destWidth, int destHeight)
         {
-            System.Drawing.Bitmap bmp = null;
-            bmp = this.GetScaledBitmap(cx, cy, width, height, destWidth, destHeight);
+            System.Drawing.Bitmap bmp = this.GetScaledBitmap(cx, cy, width, height, destWidth, destHeight);
 
             if (bmp != null)
             {
@@ -219,9 +214,7 @@ namespace MapSuiteMrSIDX64
         /// </summary>
         private double GetScale(int level)
         {
-            double scale = 1.0 * Math.Pow(2, level);
-
-            return scale;
+            return Math.Pow(2, level);
         }
 
         /// <summary>
@@ -273,11 +266,8 @@ namespace MapSuiteMrSIDX64
         private int GetLevel(double scale)
         {
            
-            int level = 0;
             // ceil(log2 scale) + 1: scale 0.625 gives 1, scale 4 gives 3, scale 0.25 gives -1.
-            level = (int)Math.Ceiling(Math.Log10(scale) / Math.Log10(2)) + 1;
-
-            return level;
+            return (int)Math.Ceiling(Math.Log10(scale) / Math.Log10(2)) + 1;
         }
         protected virtual void Dispose(bool disposing)
         {

@@ -24,9 +24,7 @@ namespace MapSuiteMrSIDX64
         /// </summary>
         public System.Drawing.Bitmap GetBitmap(int cx,int cy, int width, int height)
         {
-            System.Drawing.Bitmap bmp = GetBitmap(cx, cy, width, height, 1);
-
-            return bmp;
+            return GetBitmap(cx, cy, width, height, 1);
         }
         public System.Drawing.Bitmap GetScaledBitmap(int cx, int cy, int width, int height, int destWidth, int destHeight)
         {
@@ -68,8 +66,8 @@ namespace MapSuiteMrSIDX64
 
             // Example: a 1000x800 region to 250x200 caps both maxima at 500, giving scaleW 0.5 and
             // scaleH 0.625; the larger, 0.625, is kept.
-            double scaleW = (double)maxWidth / (double)width;
-            double scaleH = (double)maxHeight / (double)height;
+            double scaleW = (double)maxWidth / width;
+            double scaleH = (double)maxHeight / height;
 
             double scale;
 
@@ -95,7 +93,7 @@ namespace MapSuiteMrSIDX64
 
             // Resizes to exactly destWidth by destHeight, so the output size does not depend on
             // the level chosen.
-            System.Drawing.Bitmap bmp = new System.Drawing.Bitmap((System.Drawing.Image)theOriginalBitmap, newSize);
+            System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(theOriginalBitmap, newSize);
             theOriginalBitmap.Dispose();
 
             System.GC.Collect();
@@ -108,9 +106,7 @@ namespace MapSuiteMrSIDX64
         /// </summary>
         public System.Drawing.Bitmap SaveBitmap(string filename, int cx, int cy, int width, int height)
         {
-            System.Drawing.Bitmap bmp = null;
-
-            bmp = this.GetBitmap(cx, cy, width, height);
+            System.Drawing.Bitmap bmp = this.GetBitmap(cx, cy, width, height);
 
             if (bmp != null)
             {
@@ -122,8 +118,7 @@ namespace MapSuiteMrSIDX64
 
         public System.Drawing.Bitmap SaveScaledBitmap(string filename, int cx, int cy, int width, int height, int destWidth, int destHeight)
         {
-            System.Drawing.Bitmap bmp = null;
-            bmp = this.GetScaledBitmap(cx, cy, width, height, destWidth, destHeight);
+            System.Drawing.Bitmap bmp = this.GetScaledBitmap(cx, cy, width, height, destWidth, destHeight);
 
             if (bmp != null)
             {
@@ -216,9 +211,7 @@ namespace MapSuiteMrSIDX64
         /// </summary>
         private double GetScale(int level)
         {
-            double scale = 1.0 * Math.Pow(2, level);
-
-            return scale;
+            return Math.Pow(2, level);
         }
 
         /// <summary>
@@ -268,11 +261,8 @@ namespace MapSuiteMrSIDX64
         private int GetLevel(double scale)
         {
            
-            int level = 0;
             // ceil(log2 scale) + 1: scale 0.625 gives 1, scale 4 gives 3, scale 0.25 gives -1.
-            level = (int)Math.Ceiling(Math.Log10(scale) / Math.Log10(2)) + 1;
-
-            return level;        
+            return (int)Math.Ceiling(Math.Log10(scale) / Math.Log10(2)) + 1;
         }
         protected virtual void Dispose(bool disposing)
         {
