@@ -135,9 +135,9 @@ namespace MapSuiteMrSIDX64
             return level;
         }
 
-        //
-        // 摘要:
-        //     Returns a value indicating whether the underlying raster file has been loaded.
+        /// <summary>
+        /// Returns a value indicating whether the underlying raster file has been loaded.
+        /// </summary>
         unsafe public bool IsFileLoaded()
         {
             bool result = false;
