@@ -121,7 +121,7 @@ namespace GisEditorUpdater
                 string directoryName = file.Replace(appFolder + "\\", "");
                 string filePath = Path.Combine(backupProjectFolder, directoryName);
                  bool isMovedSuccessfully = false;
-                 while (!isMovedSuccessfully && shouldUpdate != false)
+                 while (!isMovedSuccessfully && shouldUpdate)
                  {
                      try
                      {
@@ -411,7 +411,7 @@ namespace GisEditorUpdater
             }
             var dirSystem = new DirectoryInfo(systemDir);
             // Takes the first matching subfolder; with none the result is an empty string.
-            DirectoryInfo[] dirs = dirSystem.GetDirectories(ucFolderName); ;
+            DirectoryInfo[] dirs = dirSystem.GetDirectories(ucFolderName);
             string dirPath = string.Empty;
             if (dirs != null && dirs.Length > 0)
             {
