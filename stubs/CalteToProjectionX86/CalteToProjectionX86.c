@@ -2,7 +2,7 @@
  * Stand-in for CalteToProjectionX86.dll, the native projection library that Proj4Extensionx86
  * calls through P/Invoke; the original build cannot be had. It keeps the three proj.4 entry
  * points that the C# declarations name and hands the work to PROJ through the proj.h API.
- * Built by 006_Proj4Extension/Proj4Extension.csproj with gcc into a shared object whose file
+ * Built by Proj4Extension/Proj4Extension.csproj with gcc into a shared object whose file
  * name is exactly CalteToProjectionX86.dll, which Mono loads from beside the assembly.
  */
 #include <math.h>

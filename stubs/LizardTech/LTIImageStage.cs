@@ -1,6 +1,6 @@
 // Stand-in for the decoding SDK (namespace LizardTech) that the JPEG 2000 and MrSID readers of
-// 005 call; the SDK cannot be had. JPEG 2000 files (.jp2, .j2k) are decoded for real by
-// OpenJpeg.net (NuGet package PdfPig.Filters.Jpx.OpenJpeg), with their georeferencing from a
+// MapSuiteMrSIDX64 call; the SDK cannot be had. JPEG 2000 files (.jp2, .j2k) are decoded for real
+// by OpenJpeg.net (NuGet package PdfPig.Filters.Jpx.OpenJpeg), with their georeferencing from a
 // world file beside them (.j2w). No served package decodes MrSID, so any other file, .sid
 // included, is read as an image that System.Drawing opens (PNG, BMP, TIFF...), with no
 // georeferencing.

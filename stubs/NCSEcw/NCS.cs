@@ -1,5 +1,5 @@
-// Stand-in for the ECW SDK (namespace NCS) that the ECW readers of 002 and 003 call; the SDK
-// cannot be had, and no served package decodes ECW. In place of an ECW file it reads a plain
+// Stand-in for the ECW SDK (namespace NCS) that the ECW readers of MapSuiteECWX64 and
+// MapSuiteECWX86 call; the SDK cannot be had, and no served package decodes ECW. In place of an ECW file it reads a plain
 // file: one ASCII header line "width height cellSizeX cellSizeY originX originY projection datum",
 // space-separated, numbers in invariant culture, ended by '\n'; then width x height x 3 bytes of
 // RGB, rows from the top. A view of the file is given line by line, resampled to the nearest pixel.
